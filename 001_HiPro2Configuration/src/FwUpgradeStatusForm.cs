@@ -86,38 +86,9 @@ namespace HiPro2Configuration
         {
             // Runs each time the wizard shows this page, resetting the state and re-detecting
             // which device generation is attached.
-            List<String> returnValue = null;
-
             updateState = UpdateState.Idle;
 
-            returnValue = USB.GetManufacturer();
-
-            // Are we upgrading HiPro2 or HiPro1?
-            if (returnValue.Count == 1)
-            {   // There is only one HiPro device in the system
-                if (returnValue[0] == "Oto")
-                    hiPro2 = true;
-                else
-                    hiPro2 = false;
-            }
-            else if (returnValue.Count > 1)
-            {   // multiple HiPro devices in the system. Ask the device type from the driver.
-                // With several devices, the driver is asked for the type, which needs the COM port
-                // lock and a login. If either fails, HiPro1 is assumed.
-                if (HiProDll.LockComPort() && HiProDll.Login(this.Handle))
-                {
-                    bool state = false;
-                    HiProDll.GetDeviceType(ref state);
-                    if (state == true)
-                        hiPro2 = true;
-                    else
-                        hiPro2 = false;
-                }
-                else
-                    hiPro2 = false;
-            }
-            else
-                hiPro2 = false;
+            hiPro2 = IsHiPro2(this.Handle);
 
             // Are we upgrading HiPro2 or HiPro1 firmware?
             if (hiPro2)
@@ -143,6 +114,45 @@ namespace HiPro2Configuration
                 progressBarUpgrade.Minimum = 148;
             }
             UpdateGUIStatus();
+        }
+
+        /// <summary>
+        /// Tells whether the device in the system is a HiPro2 (true) or a HiPro1 (false).
+        /// </summary>
+        internal static bool IsHiPro2(IntPtr handle)
+        {
+            List<String> returnValue = null;
+            bool hiPro2 = false;
+
+            returnValue = USB.GetManufacturer();
+
+            // Are we upgrading HiPro2 or HiPro1?
+            if (returnValue.Count == 1)
+            {   // There is only one HiPro device in the system
+                if (returnValue[0] == "Oto")
+                    hiPro2 = true;
+                else
+                    hiPro2 = false;
+            }
+            else if (returnValue.Count > 1)
+            {   // multiple HiPro devices in the system. Ask the device type from the driver.
+                // With several devices, the driver is asked for the type, which needs the COM port
+                // lock and a login. If either fails, HiPro1 is assumed.
+                if (HiProDll.LockComPort() && HiProDll.Login(handle))
+                {
+                    bool state = false;
+                    HiProDll.GetDeviceType(ref state);
+                    if (state == true)
+                        hiPro2 = true;
+                    else
+                        hiPro2 = false;
+                }
+                else
+                    hiPro2 = false;
+            }
+            else
+                hiPro2 = false;
+            return hiPro2;
         }
 
         /// <summary>

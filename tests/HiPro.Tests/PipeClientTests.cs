@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using HiProMonitor.HiProTrayApp;
+using HiProMonitor.SharedUtilities;
+using Xunit;
+
+namespace HiPro.Tests
+{
+    /// <summary>
+    /// PipeClient as HiProTrayApp uses it, against the monitor stand-in over the real pipe.
+    /// </summary>
+    public class PipeClientTests : IDisposable
+    {
+        private const string Devices = @"<ArrayOfDeviceStatus>
+  <DeviceStatus><Manufacturer>Oto</Manufacturer><DevicePath>USB\A</DevicePath><DeviceEnabled>true</DeviceEnabled><DeviceVersion>version2</DeviceVersion></DeviceStatus>
+  <DeviceStatus><Manufacturer>Madsen</Manufacturer><DevicePath>USB\B</DevicePath><DeviceEnabled>false</DeviceEnabled><DeviceVersion>version1</DeviceVersion></DeviceStatus>
+</ArrayOfDeviceStatus>";
+
+        static PipeClientTests()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, Devices);
+            new Thread(() => HiProMonitorService.Program.Main(new[] { file })) { IsBackground = true }.Start();
+        }
+
+        private PipeClient pipeClient = new PipeClient();
+        private Thread reader;
+        private List<List<DeviceStatus>> configurations = new List<List<DeviceStatus>>();
+        private List<PipeErrorCodes> errors = new List<PipeErrorCodes>();
+
+        public PipeClientTests()
+        {
+            pipeClient.DeviceConfigChanged += (sender, e) => { lock (configurations) configurations.Add(e.Value); };
+            pipeClient.ErrorOccured += error => { lock (errors) errors.Add(error); };
+            reader = new Thread(pipeClient.StartPipeConnetion);
+            reader.Start();
+            WaitFor(() => configurations.Count > 0);
+        }
+
+        public void Dispose()
+        {
+            if (reader.IsAlive)
+                pipeClient.Stop();
+        }
+
+        private List<DeviceStatus> Latest
+        {
+            get { lock (configurations) return configurations[configurations.Count - 1]; }
+        }
+
+        private static void WaitFor(Func<bool> done)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!done() && watch.ElapsedMilliseconds < 20000)
+                Thread.Sleep(20);
+            Assert.True(done());
+        }
+
+        [Fact]
+        public void Configuration_ReachesDeviceConfigChangedAsAList()
+        {
+            Assert.Equal(new[] { "Oto", "Madsen" }, Latest.ConvertAll(d => d.Manufacturer));
+            Assert.Equal(new[] { @"USB\A", @"USB\B" }, Latest.ConvertAll(d => d.DevicePath));
+            Assert.Equal(DeviceVersions.version2, Latest[0].DeviceVersion);
+        }
+
+        [Fact]
+        public void ChangeDeviceState_EnablesOneBoxAndTheNewConfigurationComesBack()
+        {
+            pipeClient.ChangeDeviceState(true, @"USB\B");
+            pipeClient.ChangeDeviceState(false, @"USB\A");
+            WaitFor(() => configurations.Count >= 3);
+            Assert.Equal(new[] { false, true }, Latest.ConvertAll(d => d.DeviceEnabled));
+
+            pipeClient.ChangeDeviceState(true, @"USB\A");
+            pipeClient.ChangeDeviceState(false, @"USB\B");
+            WaitFor(() => configurations.Count >= 5);
+            Assert.Equal(new[] { true, false }, Latest.ConvertAll(d => d.DeviceEnabled));
+        }
+
+        [Fact]
+        public void ErrorReply_ReachesErrorOccuredWithItsCode()
+        {
+            pipeClient.ChangeDeviceState(true, @"USB\NotThere");
+            WaitFor(() => errors.Count > 0);
+            Assert.Equal(PipeErrorCodes.NO_DEVICE_PRESENT, Assert.Single(errors));
+        }
+
+        [Fact]
+        public void Stop_EndsTheReader()
+        {
+            pipeClient.Stop();
+            Assert.True(reader.Join(5000));
+            Assert.Empty(errors);
+        }
+    }
+}
