@@ -58,16 +58,15 @@ namespace HiPro2Configuration
         private void UpdateButtons()
         {
             WizardBase page = pages[currentPage];
-            previousButton.Enabled = page.PreviousEnabled && currentPage > 0;
-            nextButton.Enabled = page.NextEnabled && currentPage < pages.Count - 1;
+            previousButton.Enabled = page.PreviousEnabled;
+            nextButton.Enabled = page.NextEnabled;
             finishButton.Enabled = page.FinishEnabled;
             closeButton.Enabled = page.CloseEnabled;
         }
 
         private void page_BtnEnableChanged(object sender, EventArgs e)
         {
-            if (currentPage >= 0)
-                UpdateButtons();
+            UpdateButtons();
         }
 
         private void previousButton_Click(object sender, EventArgs e)
@@ -97,7 +96,7 @@ namespace HiPro2Configuration
 
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
-            if (!closeRequested && currentPage >= 0 && !pages[currentPage].Cancel())
+            if (!closeRequested && !pages[currentPage].Cancel())
                 e.Cancel = true;
             base.OnFormClosing(e);
         }

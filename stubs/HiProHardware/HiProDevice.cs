@@ -81,7 +81,7 @@ namespace HINet4
             for (int block = 0; block <= blocks; block++)
             {
                 progress(first + (last - first) * block / blocks, string.Format("Writing block {0} of {1}", block, blocks));
-                System.Threading.Thread.Sleep(image.Length > 0 ? 25 : 5);
+                System.Threading.Thread.Sleep(25);
             }
             Set("version", version);
             return false;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using HiPro2Configuration;
@@ -126,7 +127,7 @@ namespace HiPro.Tests
         [InlineData(LegacyBox, "08 24 81", "082481")]
         public void DevicePage_FailingSelfTestShowsItsCode(string box, string status, string code)
         {
-            Box(box.Replace("selftest=", "selftest=" + status + " #"), "2.0.5");
+            Box(Regex.Replace(box, "selftest=.*", "selftest=" + status), "2.0.5");
             OpenWizard();
 
             Assert.True(Page<Label>("selfTest").Visible);
@@ -188,7 +189,11 @@ namespace HiPro.Tests
             Assert.Equal(StringResources.strFirmwareUpgradeInProgress, FirmwareHeading);
             ProgressBar bar = Page<ProgressBar>("progressBarUpgrade");
             HashSet<int> progress = new HashSet<int>();
-            WaitFor(() => progress.Add(bar.Value) && false || FirmwareHeading == StringResources.strFirmwareUpdateSucces);
+            WaitFor(() =>
+            {
+                progress.Add(bar.Value);
+                return FirmwareHeading == StringResources.strFirmwareUpdateSucces;
+            });
             Assert.True(progress.Count > 5, "the progress bar moved");
             Assert.Equal(hiPro2 ? 100 : 510, bar.Maximum);
 
