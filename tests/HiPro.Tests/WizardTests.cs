@@ -60,6 +60,18 @@ namespace HiPro.Tests
             Application.DoEvents();
         }
 
+        /// <summary>
+        /// A box at version old, firmware files of old and newest, and the wizard on its firmware page.
+        /// </summary>
+        private void OpenFirmwarePage(string box, string extension, string old, string newest)
+        {
+            Box(box, old);
+            FirmwareFile("old" + extension, old);
+            FirmwareFile("new" + extension, newest);
+            OpenWizard();
+            Click("nextButton");
+        }
+
         private static T Find<T>(Control parent, string name) where T : Control
         {
             return (T)parent.Controls.Find(name, true)[0];
@@ -154,12 +166,8 @@ namespace HiPro.Tests
         [InlineData(LegacyBox, ".hex", "3.1", "3.2", false)]
         public void FirmwarePage_SelectsTheNewestValidFileAndUpgradesOnlyToAnotherVersion(string box, string extension, string old, string newest, bool hiPro2)
         {
-            Box(box, old);
-            FirmwareFile("old" + extension, old);
-            FirmwareFile("new" + extension, newest);
             File.WriteAllText(Path.Combine(firmwareFolder, "broken" + extension), "no version here\n");
-            OpenWizard();
-            Click("nextButton");
+            OpenFirmwarePage(box, extension, old, newest);
 
             Control selector = Selector(hiPro2);
             ComboBox versions = Find<ComboBox>(selector, "selectedVersionComboBox");
@@ -179,11 +187,7 @@ namespace HiPro.Tests
         [InlineData(LegacyBox, ".hex", "3.1", "3.2", false)]
         public void Upgrade_FlashesTheNewestFirmwareAndReadsItBack(string box, string extension, string old, string newest, bool hiPro2)
         {
-            Box(box, old);
-            FirmwareFile("old" + extension, old);
-            FirmwareFile("new" + extension, newest);
-            OpenWizard();
-            Click("nextButton");
+            OpenFirmwarePage(box, extension, old, newest);
             Click("buttonUpgrade", Selector(hiPro2));
 
             Assert.Equal(StringResources.strFirmwareUpgradeInProgress, FirmwareHeading);
