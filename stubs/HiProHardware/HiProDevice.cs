@@ -51,16 +51,15 @@ namespace HINet4
         }
 
         /// <summary>
-        /// Reads a stand-in firmware file: its first line is version=X.Y.Z, the rest is the image.
-        /// Throws when the file cannot be read; version is "" when the first line has none.
+        /// The version of a stand-in firmware file, whose first line is version=X.Y.Z (the rest is
+        /// the image): "" when the first line has none. Throws when the file cannot be read.
         /// </summary>
-        internal static void ReadFirmwareFile(string file, out string version, out string image)
+        internal static string ReadFirmwareVersion(string file)
         {
             string[] lines = File.ReadAllLines(file);
-            version = "";
             if (lines.Length > 0 && lines[0].StartsWith("version="))
-                version = lines[0].Substring("version=".Length).Trim();
-            image = string.Join("\n", lines, Math.Min(1, lines.Length), Math.Max(0, lines.Length - 1));
+                return lines[0].Substring("version=".Length).Trim();
+            return "";
         }
 
         internal static bool ValidVersion(string version)
@@ -70,10 +69,10 @@ namespace HINet4
         }
 
         /// <summary>
-        /// Writes the image to the box block by block, reporting progress from first to last, and
-        /// stores the new version in the state file. Returns true when it failed.
+        /// Flashes the box in 20 blocks, reporting progress from first to last, and stores the new
+        /// version in the state file. Returns true when it failed.
         /// </summary>
-        internal static bool Flash(string image, string version, int first, int last, Action<int, string> progress)
+        internal static bool Flash(string version, int first, int last, Action<int, string> progress)
         {
             if (!BootloaderAnswers)
                 return true;

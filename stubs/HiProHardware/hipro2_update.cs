@@ -64,7 +64,7 @@ namespace hipro2_update
         /// </summary>
         public bool Download_flash_block(Jaltatec_firmware_file_info fileInfo, Flash_mirror_class flash, bool verify)
         {
-            return HiProDevice.Flash(flash.Image, fileInfo.Version, 0, 100, (value, text) => progress(value, text));
+            return HiProDevice.Flash(fileInfo.Version, 0, 100, (value, text) => progress(value, text));
         }
     }
 
@@ -79,7 +79,6 @@ namespace hipro2_update
     /// </summary>
     public class Flash_mirror_class
     {
-        public string Image;
     }
 
     public class Jaltatec_firmware_cl
@@ -93,7 +92,7 @@ namespace hipro2_update
             flashContent = new Flash_mirror_class();
             try
             {
-                HiProDevice.ReadFirmwareFile(file, out fileInfo.Version, out flashContent.Image);
+                fileInfo.Version = HiProDevice.ReadFirmwareVersion(file);
             }
             catch (Exception)
             {

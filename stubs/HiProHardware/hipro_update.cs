@@ -12,7 +12,7 @@ namespace hipro_update
         {
             try
             {
-                HiProDevice.ReadFirmwareFile(file, out firmwareVersion, out Image);
+                firmwareVersion = HiProDevice.ReadFirmwareVersion(file);
             }
             catch (Exception)
             {
@@ -21,7 +21,6 @@ namespace hipro_update
         }
 
         private string firmwareVersion;
-        internal string Image;
 
         public string FirmwareVersion
         {
@@ -55,7 +54,7 @@ namespace hipro_update
         /// </summary>
         public bool StartFirmwareUpgrade(HiProLegacyFirmwareFileEntry firmwareEntry)
         {
-            return HiProDevice.Flash(firmwareEntry.Image, firmwareEntry.FirmwareVersion, 148, 510, (value, text) => progress(value, text));
+            return HiProDevice.Flash(firmwareEntry.FirmwareVersion, 148, 510, (value, text) => progress(value, text));
         }
     }
 }
