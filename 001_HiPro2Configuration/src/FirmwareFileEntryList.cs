@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace HiPro2Configuration
 {
@@ -15,7 +14,14 @@ namespace HiPro2Configuration
         /// </summary>
         public Version GetNewestVersion(Func<FirmwareFileEntry, Version> prop)
         {
-            return this.Select(prop).Concat(new[] { new Version("0.0.0") }).Max();
+            Version newest_version = new Version("0.0.0");
+            foreach (FirmwareFileEntry firmwareFileRecord in this)
+            {
+                // On equal versions the current newest is kept.
+                newest_version = (newest_version > prop(firmwareFileRecord)) ? newest_version : prop(firmwareFileRecord);
+            }
+
+            return newest_version;
         }
     }
 }
