@@ -90,6 +90,22 @@ namespace HiPro.Tests
         }
 
         [Fact]
+        public void SecondClient_GetsOnlyOneClientAndStops_WhileTheFirstIsServed()
+        {
+            PipeClient second = new PipeClient();
+            List<PipeErrorCodes> secondErrors = new List<PipeErrorCodes>();
+            second.ErrorOccured += error => { lock (secondErrors) secondErrors.Add(error); };
+            Thread secondReader = new Thread(second.StartPipeConnetion);
+            secondReader.Start();
+            Assert.True(secondReader.Join(20000));
+            Assert.Equal(PipeErrorCodes.ONLY_ONE_CLIENT, Assert.Single(secondErrors));
+
+            pipeClient.GetDevice();
+            WaitFor(() => configurations.Count >= 2);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
         public void Stop_EndsTheReader()
         {
             pipeClient.Stop();
