@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
+using System.Linq;
 using System.Resources;
 using System.Text;
 using System.Windows.Forms;
@@ -200,9 +201,9 @@ namespace HiPro2Configuration
 
                 //Get comport settings
                 if (HINet4.HiProDll.GetComSettings(comSettings)) {
-                    // Only the one character after "COM" is parsed.
+                    // All the digits after "COM" are parsed, so COM10 and up show in full.
                     int startPos = comSettings.ToString().IndexOf("COM") + 3;
-                    int.TryParse(comSettings.ToString().Substring(startPos, 1), out comPortNumber);
+                    int.TryParse(new string(comSettings.ToString().Substring(startPos).TakeWhile(char.IsDigit).ToArray()), out comPortNumber);
                 }
 
                 //Retrieve name, firmware version etc.

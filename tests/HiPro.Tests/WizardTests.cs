@@ -20,7 +20,7 @@ namespace HiPro.Tests
     public class WizardTests : IDisposable
     {
         private const string HiPro2Box = "usb=Oto\ncom=COM3,9600\nsystemid=HI-PRO 2\nserial=123456\nselftest=00 00 00 00 00\nbootloader=yes\n";
-        private const string LegacyBox = "usb=\ncom=COM1,9600\nsystemid=HI-PRO VER 03\nserial=004711\nselftest=08 24 80\nbootloader=yes\n";
+        private const string LegacyBox = "usb=\ncom=COM12,9600\nsystemid=HI-PRO VER 03\nserial=004711\nselftest=08 24 80\nbootloader=yes\n";
 
         private string stateFile = Path.Combine(Path.GetTempPath(), "hipro-test-box.txt");
         private string firmwareFolder = Path.Combine(Path.GetDirectoryName(typeof(HiPro2ConfigurationWizardForm).Assembly.Location), "firmware");
@@ -118,7 +118,7 @@ namespace HiPro.Tests
 
         [Theory]
         [InlineData(HiPro2Box, "2.0.5", true, "COM3")]
-        [InlineData(LegacyBox, "3.1", false, "COM1")]
+        [InlineData(LegacyBox, "3.1", false, "COM12")]
         public void DevicePage_ShowsTheDetailsOfTheBox(string box, string version, bool hiPro2, string port)
         {
             Box(box, version);
