@@ -372,6 +372,7 @@ namespace HiProMonitor.HiProTrayApp
             myProcess.StartInfo.FileName =  myFile; 
             myProcess.StartInfo.Arguments = ""; 
             myProcess.Start();
+            myProcess.Dispose();
         }
 
         /// <summary>

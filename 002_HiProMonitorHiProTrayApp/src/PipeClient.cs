@@ -127,8 +127,9 @@ namespace  HiProMonitor.HiProTrayApp
                 if (!delayedConnection)
                 {
                     // Up to 150 attempts, each a 50 ms connect plus a 2 s sleep on timeout. That
-                    // is about 150 × 2.05 s ≈ 5 minutes before falling back to the timer.
-                    for (int i = 0; i < 150; ++i)
+                    // is about 150 × 2.05 s ≈ 5 minutes before falling back to the timer. Stop
+                    // ends the attempts, as it closes the pipe.
+                    for (int i = 0; i < 150 && !stopclient; ++i)
                     {
                         try
                         {
@@ -235,7 +236,7 @@ namespace  HiProMonitor.HiProTrayApp
                     // Lets a waiting Stop go on to close the pipe.
                     stoppedReading = true;
                 }
-                else
+                else if (!stopclient)
                 {
                     // Routes the failure to the timer retry below.
                     throw new TimeoutException();
@@ -259,6 +260,13 @@ namespace  HiProMonitor.HiProTrayApp
                 pipeUpdateConnectionTimer.Enabled = true;
 
             }
+            catch (IOException)
+            {
+                // The server closed the pipe before the loop, which is handled as in the loop.
+                stoppedReading = true;
+                if (ErrorOccured != null)
+                    ErrorOccured(PipeErrorCodes.PIPE_SERVER_STOPPED);
+            }
         }
 
         /// <summary>
@@ -277,6 +285,9 @@ namespace  HiProMonitor.HiProTrayApp
             }
 
             stopclient = true;
+            // Otherwise the retry timer goes on connecting on the closed pipe.
+            if (pipeUpdateConnectionTimer != null)
+                pipeUpdateConnectionTimer.Dispose();
 
             //wait till the pipe client has finished its job
             while (!stoppedReading)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Pipes;
 using System.Threading;
 using HiProMonitor.HiProTrayApp;
 using HiProMonitor.SharedUtilities;
@@ -10,22 +11,36 @@ using Xunit;
 namespace HiPro.Tests
 {
     /// <summary>
-    /// PipeClient as HiProTrayApp uses it, against the monitor stand-in over the real pipe.
+    /// The monitor stand-in in its own process, serving HiProMonitorPipe while one test class runs.
     /// </summary>
-    public class PipeClientTests : IDisposable
+    public class MonitorStandIn : IDisposable
     {
         private const string Devices = @"<ArrayOfDeviceStatus>
   <DeviceStatus><Manufacturer>Oto</Manufacturer><DevicePath>USB\A</DevicePath><DeviceEnabled>true</DeviceEnabled><DeviceVersion>version2</DeviceVersion></DeviceStatus>
   <DeviceStatus><Manufacturer>Madsen</Manufacturer><DevicePath>USB\B</DevicePath><DeviceEnabled>false</DeviceEnabled><DeviceVersion>version1</DeviceVersion></DeviceStatus>
 </ArrayOfDeviceStatus>";
 
-        static PipeClientTests()
+        private Process monitor;
+
+        public MonitorStandIn()
         {
             string file = Path.GetTempFileName();
             File.WriteAllText(file, Devices);
-            new Thread(() => HiProMonitorService.Program.Main(new[] { file })) { IsBackground = true }.Start();
+            monitor = Process.Start(new ProcessStartInfo(new Uri(typeof(HiProMonitorService.Program).Assembly.CodeBase).LocalPath, file) { UseShellExecute = false });
         }
 
+        public void Dispose()
+        {
+            monitor.Kill();
+            monitor.WaitForExit();
+        }
+    }
+
+    /// <summary>
+    /// PipeClient as HiProTrayApp uses it, against the monitor stand-in over the real pipe.
+    /// </summary>
+    public class PipeClientTests : IDisposable, IClassFixture<MonitorStandIn>
+    {
         private PipeClient pipeClient = new PipeClient();
         private Thread reader;
         private List<List<DeviceStatus>> configurations = new List<List<DeviceStatus>>();
@@ -111,6 +126,52 @@ namespace HiPro.Tests
             pipeClient.Stop();
             Assert.True(reader.Join(5000));
             Assert.Empty(errors);
+        }
+    }
+
+    /// <summary>
+    /// PipeClient with no monitor on the pipe, and with a server that closes the pipe at once.
+    /// </summary>
+    public class PipeClientWithoutMonitorTests
+    {
+        private PipeClient pipeClient = new PipeClient();
+        private Thread reader;
+        private List<PipeErrorCodes> errors = new List<PipeErrorCodes>();
+        private Exception escaped;
+
+        public PipeClientWithoutMonitorTests()
+        {
+            pipeClient.ErrorOccured += error => { lock (errors) errors.Add(error); };
+            reader = new Thread(() =>
+            {
+                try { pipeClient.StartPipeConnetion(); }
+                catch (Exception ex) { escaped = ex; }
+            });
+        }
+
+        [Fact]
+        public void Stop_WhileTheAttemptsWaitForTheServer_EndsThem()
+        {
+            reader.Start();
+            Thread.Sleep(300);
+            pipeClient.Stop();
+            Assert.True(reader.Join(5000));
+            Assert.Null(escaped);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void ServerClosingThePipeAtOnce_IsReportedAsStoppedAndStopReturns()
+        {
+            using (NamedPipeServerStream server = new NamedPipeServerStream("HiProMonitorPipe"))
+            {
+                reader.Start();
+                server.WaitForConnection();
+            }
+            Assert.True(reader.Join(5000));
+            Assert.Null(escaped);
+            Assert.Equal(PipeErrorCodes.PIPE_SERVER_STOPPED, Assert.Single(errors));
+            pipeClient.Stop();
         }
     }
 }
