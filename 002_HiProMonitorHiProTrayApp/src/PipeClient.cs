@@ -74,7 +74,7 @@ namespace  HiProMonitor.HiProTrayApp
                          PipeDirection.InOut, PipeOptions.Asynchronous);
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
@@ -112,7 +112,7 @@ namespace  HiProMonitor.HiProTrayApp
                     ss.WriteString(devicePath);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
@@ -135,7 +135,7 @@ namespace  HiProMonitor.HiProTrayApp
                         {
                             pipeClient.Connect(50);
                         }
-                        catch (TimeoutException tEx)
+                        catch (TimeoutException)
                         {
                             // Set while not connected so that Stop does not wait forever.
                             stoppedReading = true;
@@ -182,10 +182,10 @@ namespace  HiProMonitor.HiProTrayApp
                                         // XML.
                                         msgReceived = ss.ReadString();
 
-                                        XmlSerializer xmlSerializer1 = new XmlSerializer(typeof(List<DeviceStatus>));
+                                        XmlSerializer xmlSerializer = new XmlSerializer(typeof(List<DeviceStatus>));
                                         StringReader reader = new StringReader(msgReceived);
                                         if (DeviceConfigChanged != null)
-                                            DeviceConfigChanged(this, new TypedEventArg<List<DeviceStatus>>((List<DeviceStatus>)xmlSerializer1.Deserialize(reader)));
+                                            DeviceConfigChanged(this, new TypedEventArg<List<DeviceStatus>>((List<DeviceStatus>)xmlSerializer.Deserialize(reader)));
                                     }
                                     //if an error occured on the server machine or the pipe client cannot connect to the server.
                                     if (resp == (int)PipeCommands.ERROR)
@@ -216,7 +216,7 @@ namespace  HiProMonitor.HiProTrayApp
                                     }
                                 }
                             }
-                            catch (Exception ex)
+                            catch (Exception)
                             {
                                 // Any read or XML failure is treated as the server having stopped,
                                 // and ends the loop.
@@ -243,7 +243,7 @@ namespace  HiProMonitor.HiProTrayApp
                 }
                
             }
-            catch (TimeoutException Timeexception)
+            catch (TimeoutException)
             {
                 if (ErrorOccured != null)
                     ErrorOccured(PipeErrorCodes.PIPE_SERVER_NOT_STARTED);
@@ -280,7 +280,7 @@ namespace  HiProMonitor.HiProTrayApp
                 // ignored.
                 ss.WriteString("exit");
             }
-            catch (Exception exxx)
+            catch (Exception)
             {
             }
 
@@ -320,7 +320,7 @@ namespace  HiProMonitor.HiProTrayApp
                 Thread client = new Thread(this.StartPipeConnetion);
                 client.Start();
             }
-            catch (TimeoutException Timeexception)
+            catch (TimeoutException)
             {
             }
         }
