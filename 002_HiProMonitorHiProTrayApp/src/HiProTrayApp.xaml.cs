@@ -200,7 +200,7 @@ namespace HiProMonitor.HiProTrayApp
             else
             {
                 //execute the method on the thread that owns the UI
-                this.Dispatcher.Invoke((Delegate)new UpdateTextBoxDelegate(this.UpdateContextMenu));
+                this.Dispatcher.Invoke(new UpdateUIDelegate(this.UpdateContextMenu));
             }
         }
 
@@ -295,20 +295,20 @@ namespace HiProMonitor.HiProTrayApp
             {
                 // Invoke is synchronous, so the calling pipe thread also waits through the balloon
                 // delay.
-                this.Dispatcher.Invoke((Delegate)new UpdateTextBoxDelegate(this.ShowBalloonToolTip));                
+                this.Dispatcher.Invoke(new UpdateUIDelegate(this.ShowBalloonToolTip));                
             }
         }
 
         /// <summary>
         /// Delegate to update UI
         /// </summary>
-        /// <param name="deviceList">the error code to show on the thread that owns the UI</param>
-        private delegate void ShowErrorMsgDelegate(PipeErrorCodes deviceList);
+        /// <param name="error">the error code to show on the thread that owns the UI</param>
+        private delegate void ShowErrorMsgDelegate(PipeErrorCodes error);
 
         /// <summary>
         /// Delegate to update UI
         /// </summary>        
-        private delegate void UpdateTextBoxDelegate();
+        private delegate void UpdateUIDelegate();
 
         [DllImport("kernel32.dll")]
         private static extern uint GetPrivateProfileString(
@@ -511,7 +511,7 @@ namespace HiProMonitor.HiProTrayApp
             else
             {
                 //execute the method on the thread that owns the UI
-                this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (Delegate)new ShowErrorMsgDelegate(this.ShowErrorMsg), error);
+                this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new ShowErrorMsgDelegate(this.ShowErrorMsg), error);
             }
         }
     }
