@@ -136,18 +136,18 @@ namespace HiPro2Configuration
                     // Each file gets its own upgrader, which is stored in the entry together with
                     // the data it read.
                     Jaltatec_firmware_cl upgrader = new Jaltatec_firmware_cl();
-                    Jaltatec_firmware_file_info old_fileinfo;
-                    Flash_mirror_class old_new_flash_content;
+                    Jaltatec_firmware_file_info firmwareFileInfo;
+                    Flash_mirror_class firmwareFlash;
                     // A true return means the file could not be read. Only files that read without
                     // error and are marked valid are listed.
-                    error = upgrader.read_flash_content(file, out old_fileinfo, out old_new_flash_content);
+                    error = upgrader.read_flash_content(file, out firmwareFileInfo, out firmwareFlash);
 
 
                     if (!error)
                     {
-                        if (old_fileinfo.Valid_file)
+                        if (firmwareFileInfo.Valid_file)
                         {
-                            firmwareFileEntries.Add(new FirmwareFileEntry(upgrader, old_fileinfo, old_new_flash_content));
+                            firmwareFileEntries.Add(new FirmwareFileEntry(upgrader, firmwareFileInfo, firmwareFlash));
                         }
                     }
                 }
@@ -190,7 +190,7 @@ namespace HiPro2Configuration
             }
 
             // Select the newest available version
-            Version newestVersion = firmwareFileEntries.GetNewestVersion(FirmwareFileEntry => new Version(FirmwareFileEntry.Version));
+            Version newestVersion = firmwareFileEntries.GetNewestVersion(firmwareEntry => new Version(firmwareEntry.Version));
             // The loop does not stop at the first match, so if several files share the newest
             // version, the last one is selected. Changing the selection fires
             // SelectedIndexChanged, which recomputes the button.

@@ -132,10 +132,10 @@ namespace HiPro2Configuration
                 foreach (String file in files)
                 {
                     // This purpose here is to determine the version of the firmware file.
-                    HiProLegacyFirmwareFileEntry test = new HiProLegacyFirmwareFileEntry(file);
+                    HiProLegacyFirmwareFileEntry firmwareEntry = new HiProLegacyFirmwareFileEntry(file);
                     // Files whose version cannot be determined are dropped silently.
-                    if (test.ValidFileEntry){
-                        firmwareFileEntries.Add(test);
+                    if (firmwareEntry.ValidFileEntry){
+                        firmwareFileEntries.Add(firmwareEntry);
                     }
                 }
             }
@@ -178,7 +178,7 @@ namespace HiPro2Configuration
             }
 
             // Select the newest available version
-            Version newestVersion = firmwareFileEntries.GetNewestVersion(HiProLegacyFirmwareFileEntry => new Version(HiProLegacyFirmwareFileEntry.FirmwareVersion));
+            Version newestVersion = firmwareFileEntries.GetNewestVersion(firmwareEntry => new Version(firmwareEntry.FirmwareVersion));
             // The loop does not stop at the first match, so if several files share the newest
             // version, the last one is selected. Changing the selection fires
             // SelectedIndexChanged, which recomputes the button.
